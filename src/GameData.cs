@@ -115,7 +115,7 @@ public class GameData
         else
         {
             Debug.LogWarning("Age_Check がないです");
-            Age_Check = "False";
+            Age_Check = "false";
         }
 
         // 音設定

@@ -31,7 +31,7 @@ public class HelpPageCtr : MonoBehaviour
         ServerRequestCtr server_request_ctr = server.AddComponent<ServerRequestCtr>();
         server_request_ctr.ApiCallback += CallBackHelpAPI;
         WWWForm parameters = new WWWForm();
-        server_request_ctr.SetServerRequest(ServerRequestCtr.RequestType.Get, ServerRequestCtr.Api.supports, parameters, GameData.Access_Token, string.Empty, createing: true);
+        server_request_ctr.SetServerRequest(ServerRequestCtr.RequestType.Get, ServerRequestCtr.Api.supports, parameters, GameData.Access_Token, string.Empty, Connecting: true);
     }
 
     void CallBackHelpAPI(ServerRequestCtr.Api api, JSONObject json)
@@ -71,7 +71,7 @@ public class HelpPageCtr : MonoBehaviour
         WWWForm parameters = new WWWForm();
         // Same supports endpoint as the list, with "/{id}/html" appended to ask for one topic's
         // detail.
-        server_request_ctr.SetServerRequest(ServerRequestCtr.RequestType.Get, ServerRequestCtr.Api.supports, parameters, GameData.Access_Token, "/" + help_id + "/html", createing: true);
+        server_request_ctr.SetServerRequest(ServerRequestCtr.RequestType.Get, ServerRequestCtr.Api.supports, parameters, GameData.Access_Token, "/" + help_id + "/html", Connecting: true);
     }
 
     void CallBackHelpMoreAPI(ServerRequestCtr.Api api, JSONObject json)

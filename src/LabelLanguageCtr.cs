@@ -1,5 +1,4 @@
 using UnityEngine;
-using RuntimeLocalization;
 using UnityEngine.UI;
 
 public class LabelLanguageCtr : MonoBehaviour

@@ -234,7 +234,7 @@ public class MessageCanvasCtr : MonoBehaviour
         }
 
 
-        // This quit also runs straight after starting the save, so the save may not finish.
+        else
         Application.Quit();
 	}
 

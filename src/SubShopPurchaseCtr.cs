@@ -4,9 +4,7 @@ using LitJson;
 using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using Stores;
 using UnityEngine.Purchasing.Extension;
-using TelravelUtility;
 using UnityEngine.Analytics;
 
 /// <summary>
