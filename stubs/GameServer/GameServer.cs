@@ -48,6 +48,7 @@ public class StandIn : IDisposable
     public double DelaySeconds;
     public readonly Dictionary<string, User> Users = new();           // by access token
     public readonly Dictionary<string, Order> Orders = new();         // by order id
+    public string StateFile;                                          // --state: users and orders kept there between starts
 
     readonly JsonObject data;
     readonly Dictionary<string, JsonObject> titles, books, chapters, presents, posts, products = new(), entries = new();
@@ -59,6 +60,8 @@ public class StandIn : IDisposable
 
     static readonly byte[] Png = Convert.FromBase64String(
         "iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAYAAACp8Z5+AAAAD0lEQVR42mP4jwYYSBcAAHg8P8HhlZXvAAAAAElFTkSuQmCC");
+    record State(List<User> Users, List<Order> Orders);
+    static readonly JsonSerializerOptions StateJson = new() { IncludeFields = true };
     static readonly JsonSerializerOptions JsonOut = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
     public StandIn(int port, string forceUpdateVersion = null, bool maintenance = false, double delaySeconds = 0)
@@ -99,6 +102,13 @@ public class StandIn : IDisposable
 
     public void Start()
     {
+        if (StateFile != null && File.Exists(StateFile))
+        {
+            var saved = JsonSerializer.Deserialize<State>(File.ReadAllText(StateFile), StateJson);
+            foreach (var u in saved.Users) Users[u.Token] = u;
+            foreach (var o in saved.Orders) Orders[o.Id] = o;
+            (userCount, orderCount) = (Users.Count, Orders.Count);
+        }
         listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
         listener.Start();
         Task.Run(Loop);
@@ -147,7 +157,12 @@ public class StandIn : IDisposable
                     var form = req.HttpMethod == "POST" ? HttpUtility.ParseQueryString(new StreamReader(req.InputStream).ReadToEnd()) : new NameValueCollection();
                     var token = req.Headers["Authorization"]?.Split(' ', StringSplitOptions.RemoveEmptyEntries).LastOrDefault() ?? "";
                     var host = $"{req.Url.Scheme}://{req.Headers["Host"] ?? req.Url.Authority}";
-                    lock (this) answer = Route(req.HttpMethod, path[6..].Trim('/').Split('/'), form, token, host);
+                    lock (this)
+                    {
+                        answer = Route(req.HttpMethod, path[6..].Trim('/').Split('/'), form, token, host);
+                        if (StateFile != null && req.HttpMethod == "POST")
+                            File.WriteAllText(StateFile, JsonSerializer.Serialize(new State([.. Users.Values], [.. Orders.Values]), StateJson));
+                    }
                 }
                 body = Encoding.UTF8.GetBytes(answer.ToJsonString(JsonOut));
             }
@@ -531,6 +546,7 @@ public static class Program
         string forceUpdate = null;
         bool maintenance = false;
         double delay = 0;
+        string state = null;
         for (int i = 0; i < args.Length; i++)
         {
             bool hasValue = i + 1 < args.Length;
@@ -538,14 +554,15 @@ public static class Program
             else if (args[i] == "--force-update-version" && hasValue) forceUpdate = args[++i];
             else if (args[i] == "--maintenance") maintenance = true;
             else if (args[i] == "--delay" && hasValue) delay = double.Parse(args[++i], CultureInfo.InvariantCulture);
+            else if (args[i] == "--state" && hasValue) state = args[++i];
             else { port = -1; break; }
         }
         if (port <= 0)
         {
-            Console.Error.WriteLine("usage: GameServer --port N [--force-update-version X] [--maintenance] [--delay S]");
+            Console.Error.WriteLine("usage: GameServer --port N [--force-update-version X] [--maintenance] [--delay S] [--state FILE]");
             return 2;
         }
-        using var server = new StandIn(port, forceUpdate, maintenance, delay);
+        using var server = new StandIn(port, forceUpdate, maintenance, delay) { StateFile = state };
         server.Start();
         Console.WriteLine($"GameServer listening on http://127.0.0.1:{port}/ (force_update_version {server.ForceUpdateVersion}, " +
                           $"maintenance {(maintenance ? "on" : "off")}, delay {delay}s)");
