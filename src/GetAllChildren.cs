@@ -14,9 +14,8 @@ public static class GetAllChildren{
 	}
 
 	public static void GetChildren(GameObject obj, ref List<GameObject> allChildren){
-		// GetComponentInChildren checks the object itself first, and every GameObject has a
-		// Transform, so this is obj's own transform.
-		Transform children = obj.GetComponentInChildren<Transform> ();
+		// obj's own transform: GetComponentInChildren finds nothing on an inactive object.
+		Transform children = obj.transform;
 		if (children.childCount == 0) {
 			return;
 		}

@@ -171,6 +171,9 @@ public class MailCtr : MonoBehaviour {
     /// メールを送信するボタンを押した際の処理
     /// </summary>
     public void OnClickMailBtn() {
+        // Built again now: at scene start a first start has no user id yet, and the language may
+        // have changed since.
+        Start();
         // メールアプリ起動
         Application.OpenURL(
             "mailto:" + Mail_adress +
