@@ -33,9 +33,10 @@ public class DebugModeCtr : MonoBehaviour {
     public void OnClickDebugMenuBtn() {
         // メニューが非表示中なら表示する
         if (!MenuObj.activeSelf) {
-            // Called before SetActive so the menu is reset before it becomes visible.
-            MenuCtr.Initialized();
+            // Shown first: the menu was hidden by Awake above before its own Awake ran, and that Awake
+            // sets up what Initialized uses; it is reset in the same frame, before it is drawn.
             MenuObj.SetActive(true);
+            MenuCtr.Initialized();
         }
         // 表示中なら
         else {

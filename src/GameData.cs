@@ -371,7 +371,7 @@ public class GameData
         string ret = string.Empty;
 
         // ラベルキー
-        if (Now_Label_json.HasField(key))
+        if (Now_Label_json != null && Now_Label_json.HasField(key))
         {
             ret = UnEscape(Now_Label_json[key].str);
         }

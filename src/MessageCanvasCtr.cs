@@ -61,13 +61,11 @@ public class MessageCanvasCtr : MonoBehaviour
 
 	public void ActivePopup(MessageType type, string title, string descri, string btn, string btn2 = "")
 	{
-		// Listeners are cleared even when a popup is already open, which leaves that open popup's
-		// main button with no action.
-		BtnObj.GetComponent<Button>().onClick.RemoveAllListeners();
-
-		// A second request while a popup is showing is ignored, so the first message wins.
+		// A second request while a popup is showing is ignored, so the first message wins and its
+		// button keeps its action.
 		if(!Popup.activeSelf)
 		{
+			BtnObj.GetComponent<Button>().onClick.RemoveAllListeners();
 			switch(type)
 			{
 				case MessageType.Normal:
