@@ -101,7 +101,6 @@ public class MyPageManager : MonoBehaviour {
 
     void BannerResourceCheck()
     {
-        int cnt = 0;
         // Banners are built only once every feature image is on disk, whether it was cached or
         // just downloaded.
         if (features_json.Count != 0)
@@ -114,13 +113,8 @@ public class MyPageManager : MonoBehaviour {
                 }
                 else
                 {
-                    cnt++;
-                    // Only fires when all images were cached; if any had to download,
-                    // DL_Fin_Banner fires CreateBanner instead.
-                    if (cnt == features_json.Count)
-                    {
-                        CreateBanner();
-                    }
+                    // A cached image counts through the same callback as a download.
+                    DL_Fin_Banner(TextureRequestCtr.TextureType.Banner, BannerResource_Path + feature["cover_id"].str);
 
                 }
             }
@@ -166,8 +160,6 @@ public class MyPageManager : MonoBehaviour {
 
     void CategoryResourceCheck()
     {
-        int cnt = 0;
-
         // Only books with a cover id are counted; the same total is the target for both cached and
         // downloaded covers.
         if(Book_Cnt == 0)
@@ -199,13 +191,8 @@ public class MyPageManager : MonoBehaviour {
                 }
                 else
                 {
-                    cnt++;
-                    // Fires only when every counted cover was cached; otherwise DL_Fin_Book builds
-                    // after the last download.
-                    if(cnt == Book_Cnt)
-                    {
-                        CreateCategoryBook();
-                    }
+                    // A cached cover counts through the same callback as a download.
+                    DL_Fin_Book(TextureRequestCtr.TextureType.Book, BookResource_Path + book["cover_id"].str);
                 }
             }
         }
@@ -500,8 +487,7 @@ public class MyPageManager : MonoBehaviour {
     void DL_Fin_Banner(TextureRequestCtr.TextureType type, string path)
     {
         Banner_DL_Fin_Cnt++;
-        // Counts only finished downloads, so it reaches the feature count only when every image
-        // had to download.
+        // Counts cached and downloaded images alike.
         if (Banner_DL_Fin_Cnt == features_json.Count)
         {
             CreateBanner();
@@ -511,8 +497,7 @@ public class MyPageManager : MonoBehaviour {
     void DL_Fin_Book(TextureRequestCtr.TextureType type, string path)
     {
         Book_DL_Fin_Cnt++;
-        // Compared against the cover-id count, so a mix of cached and downloaded covers never
-        // reaches it.
+        // Counts cached and downloaded covers alike, up to the cover-id count.
         if (Book_DL_Fin_Cnt == Book_Cnt)
         {
             CreateCategoryBook();
