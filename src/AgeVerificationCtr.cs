@@ -36,7 +36,7 @@ public class AgeVerificationCtr : MonoBehaviour
     public void OnClickCancelBtn()
     {
         MyPageManager.Reload = false;
-        Main_Canvas_Ctr.CallMainCanvasPrefab(MainCanvasCtr.MainPage.MyPage);
+        Main_Canvas_Ctr.CallMainCanvasPrefab(MainCanvasCtr.MainPage.MyPage, false);
     }
 
     public void OnClickOkBtn(Text Input)

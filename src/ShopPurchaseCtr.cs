@@ -229,14 +229,14 @@ public class ShopPurchaseCtr : MonoBehaviour,IStoreListener
             case PurchaseItemType.Honey_Stone:
                 foreach (var loopJson in Shop_json["data"]["items"]["honey_stones"].list)
                 {
-                    // If the id appears more than once in the list, the popup opens once for each
-                    // match.
+                    // Each id is listed once per store: only the first match opens the popup.
                     if(loopJson["product_id"].str == id)
                     {
                         // The pack's value is passed through a static before the popup opens,
                         // because the popup reads it when it is created.
                         StoneGetCtr.Get_Honey_Stone_Cnt = (int)loopJson["value"].n;
                         Sub_Canvas_Ctr.CallSubCanvasPrefab(SubCanvasCtr.SubPopup.StoneGet);
+                        break;
                     }
                 }
                 break;
@@ -247,6 +247,7 @@ public class ShopPurchaseCtr : MonoBehaviour,IStoreListener
                     {
                         TicketGetCtr.Get_Tickt_Cnt = (int)loopJson["value"].n;
                         Sub_Canvas_Ctr.CallSubCanvasPrefab(SubCanvasCtr.SubPopup.TicketGet);
+                        break;
                     }
                 }
                 break;

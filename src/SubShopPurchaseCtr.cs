@@ -224,6 +224,7 @@ public class SubShopPurchaseCtr : MonoBehaviour, IStoreListener
                         // "honey_stone_20" shows whatever its "value" is.
                         StoneGetCtr.Get_Honey_Stone_Cnt = (int)item["value"].f;
                         Sub_Canvas_Ctr.CallSubCanvasPrefab(SubCanvasCtr.SubPopup.StoneGet);
+                        break;
                     }
                 }
                 break;
@@ -235,6 +236,7 @@ public class SubShopPurchaseCtr : MonoBehaviour, IStoreListener
                     {
                         TicketGetCtr.Get_Tickt_Cnt = (int)item["value"].f;
                         Sub_Canvas_Ctr.CallSubCanvasPrefab(SubCanvasCtr.SubPopup.TicketGet);
+                        break;
                     }
                 }
                 break;

@@ -493,7 +493,7 @@ public class StandIn : IDisposable
 
     JsonArray Packs(string kind) => new(data["items"]["stores"].AsArray().SelectMany(store => data["items"][kind].AsArray().Select(p => (JsonNode)new JsonObject
     {
-        ["product_id"] = (string)p["product_id"], ["item_type"] = "consumable", ["store"] = (string)store, ["name"] = (string)p["name"],
+        ["product_id"] = (string)p["product_id"], ["item_type"] = (string)p["item_type"] ?? "consumable", ["store"] = (string)store, ["name"] = (string)p["name"],
         ["value"] = (int)p["value"], ["price"] = (int)p["price"]
     })).ToArray());
 
