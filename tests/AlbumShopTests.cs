@@ -42,7 +42,7 @@ public class AlbumShopTests : AppTest
         Player.Albums.Add("a_121");
         Player.Finished.Add("121");
         OpenBook12();
-        UntilShown("SubCanvas/BookChoice/BookChoicePopups/AlbumBtn");
+        UntilShown("SubCanvas/BookChoice/BookChoicePopups/ChapterView/Content/121");
         Host.Tap("SubCanvas/BookChoice/BookChoicePopups/AlbumBtn");
         UntilShown(Karim + "/CharacterDiscri/Thum");
 
@@ -74,7 +74,7 @@ public class AlbumShopTests : AppTest
         Home();
         Player.Albums.Add("a_129");
         OpenBook12();
-        UntilShown("SubCanvas/BookChoice/BookChoicePopups/AlbumBtn");
+        UntilShown("SubCanvas/BookChoice/BookChoicePopups/ChapterView/Content/121");
         Host.Tap("SubCanvas/BookChoice/BookChoicePopups/AlbumBtn");
         UntilShown(Tile("karim", "a_129") + "/ReadBtn");
         Host.Tap(Tile("karim", "a_129") + "/ReadBtn");
