@@ -20,15 +20,6 @@ public class PresentNewsHelpSettingTests : AppTest
         Host.RunFor(0.2);
     }
 
-    static string Printed(Action action)
-    {
-        var was = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try { action(); } finally { Console.SetOut(was); }
-        return output.ToString();
-    }
-
     static void ClaimAndClose(string button)
     {
         Host.Tap(button);

@@ -12,15 +12,6 @@ public class StartHomeTests : AppTest
 
     static void UntilHomeBuilt() => Until(() => Find(Content + "/AppVerText") != null, 30);
 
-    static string Printed(Action action)
-    {
-        var was = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try { action(); } finally { Console.SetOut(was); }
-        return output.ToString();
-    }
-
     [Fact]
     public void FirstStartSignsUpWithPickUpThenLaterStartLogsIn()
     {
