@@ -1,7 +1,9 @@
 // The start's host program (DESIGN section 5): boots the GameDataManager scene and runs frames at about
 // 60 a second, reading commands from standard input between frames (a reader thread feeds a queue).
 // Commands: tap PATH, type PATH TEXT, touch X Y, flick left|right Y, drag PATH DX DY, wait S,
-// waitfor PATH [S], pause, resume, notify FROM, dump [PATH], quit. Lines starting with # are skipped.
+// waitfor PATH [S], pause, resume, notify FROM, dump [PATH], quit; for the touch effects, down X Y, move X Y,
+// up X Y (one touch held down, moved, lifted) and where PATH (the object's world position). Lines starting
+// with # are skipped.
 // It ends on quit, at the end of input once the queued commands are done, or when the app quits.
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -55,6 +57,14 @@ static bool Run(string line)
                 Host.Frame();
                 Host.TouchUp(Num(words[0]), Num(words[1]));
                 Host.Frame();
+                break;
+            case "down": Host.TouchDown(Num(words[0]), Num(words[1])); Host.Frame(); break;
+            case "move": Host.TouchMove(Num(words[0]), Num(words[1])); Host.Frame(); break;
+            case "up": Host.TouchUp(Num(words[0]), Num(words[1])); Host.Frame(); break;
+            case "where":
+                if (Host.Find(rest) is { } found)
+                    Console.WriteLine(FormattableString.Invariant($"{rest} {found.transform.position.x} {found.transform.position.y} {found.transform.position.z}"));
+                else Console.WriteLine($"where {rest}: not active");
                 break;
             case "flick":
                 if (words[0] != "left" && words[0] != "right") throw new FormatException("flick left|right Y");
