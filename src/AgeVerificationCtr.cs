@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -43,11 +44,8 @@ public class AgeVerificationCtr : MonoBehaviour
     {
         //ユーザーの入力した生年月日
         User_Input_BarthDay = Input.text;
-        // The input is expected as yyyyMMdd, for example "20050312" becomes "2005/03/12". Input
-        // shorter than 7 characters makes Insert throw instead of failing the parse.
-        string User_BarthDay_string = User_Input_BarthDay.Insert(4, "/").Insert(7, "/");
-
-        if (DateTime.TryParse(User_BarthDay_string, out User_BarthDay))
+        // The input is read as yyyyMMdd exactly, for example "20050312"; anything else fails the parse.
+        if (DateTime.TryParseExact(User_Input_BarthDay, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out User_BarthDay))
         {
             //ログインしているユーザーの年齢
             var User_Age = DateTime.Now.Year - User_BarthDay.Year;

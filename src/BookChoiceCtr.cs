@@ -117,7 +117,8 @@ public class BookChoiceCtr : MonoBehaviour {
             gameObject.transform.Find("DontTouchArea").GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
             gameObject.transform.Find("DontTouchArea").GetComponent<RectTransform>().sizeDelta = new Vector2(0, 0);
         } else {
-            MyPageFlg = true;
+            // Opened by the album's jump, the page opens on the chapter the jump names.
+            MyPageFlg = !GameObject.Find("SubCanvas/Album");
         }
 
         // The loading indicator stays on until Finish_DL has built the chapter list.

@@ -191,7 +191,7 @@ public class DebugMenuCtr : MonoBehaviour {
         GameData.LoadPrefs();
 
         // 項目の説明変更
-        MoreDetailObj.transform.Find("Text").GetComponent<Text>().text = "通信先を開発環境へ変更した事によるリセットを行います。";
+        MoreDetailObj.transform.Find("Text").GetComponent<Text>().text = "通信先をリリース環境へ変更した事によるリセットを行います。";
         // リスナーのクリア
         MoreDetailObj.transform.Find("Btn").GetComponent<Button>().onClick.RemoveAllListeners();
         MoreDetailObj.transform.Find("Btn").GetComponent<Button>().onClick.AddListener(() => Reset_Btn());

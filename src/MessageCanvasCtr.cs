@@ -230,10 +230,10 @@ public class MessageCanvasCtr : MonoBehaviour
             PostScenarioSave();
 
         }
-
-
         else
-        Application.Quit();
+        {
+            Application.Quit();
+        }
 	}
 
 	public void MailBtn()
@@ -304,7 +304,7 @@ public class MessageCanvasCtr : MonoBehaviour
     private void CallBackSenarioSave(ServerRequestCtr.Api api, JSONObject json)
     {
 
-        // Quits whatever the response is, including failures.
+        // The save has been answered, so the app quits now.
         Application.Quit();
     }
 }

@@ -172,9 +172,13 @@ public class NameInputCtr : MonoBehaviour
 	{
 		if (json != null)
 		{
+			// The book keeps the new names, so the chapter started next and a later name input use them.
+			GameData.Choice_Book_json["data"]["book"]["title"]["setting"]["last_name"].str = LastName;
+			GameData.Choice_Book_json["data"]["book"]["title"]["setting"]["first_name"].str = FristName;
+
 			// Passes the new name to the running novel and moves it on past the line that asked
-			// for it.
-			if (GameObject.Find("MainCanvas/NovelPage"))
+			// for it. Opened from a book page, the names are only saved.
+			if (GameObject.Find("MainCanvas/NovelPage") && !GameObject.Find("SubCanvas/BookChoice"))
 			{
 				var novelmanager = GameObject.Find("MainCanvas/NovelPage").GetComponent<NovelDataManager>();
 				novelmanager.User_LastName = LastName;

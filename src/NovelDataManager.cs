@@ -486,6 +486,7 @@ public class NovelDataManager : MonoBehaviour
                         ExScenario = false;
                         AlbumExScenario = false;
                         ExScenario_Line_Cnt = 0;
+                        ExScenario_End_flg = false;
                         MyPageManager.Reload = false;
                         Main_Canvas_Ctr.CallMainCanvasPrefab(MainCanvasCtr.MainPage.MyPage, true, false, FadeCanvasCtr.Popup.None);
                     }

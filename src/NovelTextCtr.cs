@@ -38,7 +38,7 @@ public class NovelTextCtr : MonoBehaviour
     string current_text = string.Empty;
 
     // 最後に書いた文字数
-    int last_update_character = -1;
+    int last_update_character = 0;
 
     // 現在行数
     int current_line = 0;
@@ -62,8 +62,8 @@ public class NovelTextCtr : MonoBehaviour
         // 経過時間が表示時間以下か
         // 現在の文字列が全表示された文字数より多くなるとMathf.lerpによって0に戻され、文字数引くと1になってまた始まるので、ここをClanpで防止
         int displayCharacterCount = (int)(Mathf.Clamp01((Time.time - time_elapsed) / time_until_display) * current_text.Length);
-        // The text is touched only when the visible count changes. Starting the count at -1 forces
-        // the first frame to draw.
+        // The text is touched only when the visible count changes. SetText starts the count at -1,
+        // which forces the line's first frame to draw; before any line, nothing counts as complete.
         if (displayCharacterCount != last_update_character)
         {
             // With zero display time, dividing by zero gives infinity or NaN. Clamp01 turns the

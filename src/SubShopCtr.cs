@@ -94,10 +94,11 @@ public class SubShopCtr : MonoBehaviour
     }
 
     /// <summary>
-    /// Both shop buttons open the same full shop popup before this one closes.
+    /// Each shop button opens the full shop popup on its own tab before this one closes.
     /// </summary>
     public void OnClickStoneShopBtn()
     {
+        ShopPageCtr.HoneyStone_flg = true;
         Sub_Canvas_Ctr.CallSubCanvasPrefab(SubCanvasCtr.SubPopup.Shop);
 
         Destroy(this.gameObject);
@@ -105,6 +106,7 @@ public class SubShopCtr : MonoBehaviour
 
     public void OnClickTicketShopBtn()
     {
+        ShopPageCtr.HoneyStone_flg = false;
         Sub_Canvas_Ctr.CallSubCanvasPrefab(SubCanvasCtr.SubPopup.Shop);
 
         Destroy(this.gameObject);

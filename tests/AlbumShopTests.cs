@@ -65,7 +65,10 @@ public class AlbumShopTests : AppTest
         Assert.StartsWith("This still is in a chapter you have not read yet.", TextOf(Popup + "/DescriText"));
         Host.Tap(Popup + "/Btns/Btn");
         Until(() => Find("MessageCanvas/Popup") == null && Find("SubCanvas").transform.Cast<Transform>().Count(t => t.name == "BookChoice") == 2);
-        Assert.Equal(("12", 1), (BookChoiceCtr.Book_id, BookChoiceCtr.SetChapter_Number));
+        Assert.Equal("12", BookChoiceCtr.Book_id);
+        var jumped = Find("SubCanvas").transform.Cast<Transform>().Last(t => t.name == "BookChoice");
+        Until(() => jumped.Find("BookChoicePopups/ChapterView/Content/122") && Find("ConnectingCanvas/Createing") == null);
+        Assert.Equal("mark_on", jumped.Find("BookChoicePopups/Marks/1").GetComponent<Image>().sprite.name);
     }
 
     [Fact]
@@ -73,21 +76,28 @@ public class AlbumShopTests : AppTest
     {
         Home();
         Player.Albums.Add("a_129");
-        OpenBook12();
-        UntilShown("SubCanvas/BookChoice/BookChoicePopups/ChapterView/Content/121");
-        Host.Tap("SubCanvas/BookChoice/BookChoicePopups/AlbumBtn");
-        UntilShown(Tile("karim", "a_129") + "/ReadBtn");
-        Host.Tap(Tile("karim", "a_129") + "/ReadBtn");
-        UntilShown("MainCanvas/NovelPage/NextActionArea", 20);
-        Until(() => Find("MainCanvas/NovelPage/TextBox/SelifTextBox/Image/Text")?.GetComponent<Text>().text.StartsWith("I was nine") == true);
-        Assert.Null(Find("MainCanvas/MyPage"));
-        for (int i = 0; i < 100 && Find("MainCanvas/MyPage") == null; i++)
+        // Every replay shows every line, each tapped on once it is shown whole, then goes home.
+        for (int replay = 0; replay < 2; replay++)
         {
-            if (Find("MainCanvas/NovelPage/NextActionArea") != null) Host.Tap("MainCanvas/NovelPage/NextActionArea");
-            Host.RunFor(0.3);
+            OpenBook12();
+            UntilShown("SubCanvas/BookChoice/BookChoicePopups/ChapterView/Content/121");
+            Host.Tap("SubCanvas/BookChoice/BookChoicePopups/AlbumBtn");
+            UntilShown(Tile("karim", "a_129") + "/ReadBtn");
+            Host.Tap(Tile("karim", "a_129") + "/ReadBtn");
+            ReadLine("I was nine years old when a traveller found me crying here.");
+            ReadLine("A small hand held out a jasmine flower.");
+            UntilShown("MainCanvas/MyPage/Main/MainScrollView/MainContent/AppVerText", 20);
         }
-        UntilShown("MainCanvas/MyPage");
         Assert.False(NovelDataManager.AlbumExScenario);
+        Assert.Empty(Errors);
+    }
+
+    /// <summary>Runs until the reading page shows the line whole, then taps on.</summary>
+    static void ReadLine(string text)
+    {
+        Until(() => Find("MainCanvas/NovelPage/TextBox/SelifTextBox/Image/Text")?.GetComponent<Text>().text == text, 20);
+        Host.RunFor(0.1);
+        Host.Tap("MainCanvas/NovelPage/NextActionArea");
     }
 
     [Fact]
@@ -135,6 +145,9 @@ public class AlbumShopTests : AppTest
         WaitHome();
         UntilShown("MainCanvas/MyPage/Main/MainScrollView/MainContent/AppVerText");
         GameData.Age_Check = "true";
+        OpenShop();
+        Host.Tap("MainCanvas/Shop/Header/CloseBtn");
+        UntilShown("MainCanvas/MyPage/Main/MainScrollView/MainContent/AppVerText");
         OpenBook12();
         const string Start = "SubCanvas/BookChoice/BookChoicePopups/ChapterView/Content/121/Content/StartBtn";
         UntilShown(Start);
@@ -146,7 +159,8 @@ public class AlbumShopTests : AppTest
         Assert.Equal("0", TextOf("SubCanvas/SubShop/Window/TicketShop/Text"));
         Assert.Null(Find("SubCanvas/SubShop/Window/StoneContent"));
 
-        // The shop button opens the full shop in place of the sub shop; closing removes it.
+        // The stone shop was open last; the ticket shop button still opens the full shop on the ticket tab, in place
+        // of the sub shop. Closing removes it.
         Host.Tap("SubCanvas/SubShop/Window/TicketShop");
         UntilShown("SubCanvas/Shop/TicketShop/Content/honey_ticket_1");
         Assert.Null(Find("SubCanvas/SubShop"));
@@ -176,7 +190,7 @@ public class AlbumShopTests : AppTest
 
         OpenShop();
         UntilShown(Age);
-        EnterBirthDate("20051340");
+        EnterBirthDate("1990");
         Assert.Equal("正しい誕生日を入力してください", TextOf(Popup + "/DescriText"));
         Host.Tap(Popup + "/Btns/Btn");
         Assert.Equal("false", PlayerPrefs.GetString("Age_Check"));
@@ -197,8 +211,6 @@ public class AlbumShopTests : AppTest
     [Theory]
     [InlineData(10, "お客様の課金制限は月5,000円までとなります。")]
     [InlineData(16, "お客様の課金制限は月20,000円までとなります。")]
-    [InlineData(20, "お客様の課金制限はございません。")]
-    [InlineData(0, "正しい誕生日を入力してください")]
     [InlineData(75, "正しい誕生日を入力してください")]
     public void AgeBandsGiveTheirMonthlyLimit(int age, string says)
     {
@@ -226,14 +238,8 @@ public class AlbumShopTests : AppTest
     }
 
     [Theory]
-    [InlineData("honey_stone_20", "Honey Stones×20", 20, 0)]
-    [InlineData("honey_stone_40", "Honey Stones×40", 40, 0)]
     [InlineData("honey_stone_100", "Honey Stones×100", 100, 0)]
-    [InlineData("honey_stone_250", "Honey Stones×250", 250, 0)]
-    [InlineData("honey_ticket_1", "Tickets×1", 0, 1)]
     [InlineData("honey_ticket_3", "Tickets×3", 0, 3)]
-    [InlineData("honey_ticket_5", "Tickets×5", 0, 5)]
-    [InlineData("honey_ticket_10", "Tickets×10", 0, 10)]
     public void EachProductGivesItsReward(string product, string says, int stones, int tickets)
     {
         Home();

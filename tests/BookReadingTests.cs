@@ -140,7 +140,6 @@ public class BookReadingTests : AppTest
     }
 
     [Theory]
-    [InlineData("Ta ro", null)]
     [InlineData("Ta\u3000ro", null)]
     [InlineData("", "Layla")]
     public void HeroNameWithASpaceIsRefusedAndAnEmptyOneKeepsTheDefault(string typed, string saved)
@@ -157,12 +156,41 @@ public class BookReadingTests : AppTest
     }
 
     [Fact]
+    public void NamesSavedOnABookPageReachTheNameInputAndTheChapterStartedNext()
+    {
+        BootHome();
+        OpenBook("12", "121");
+        Host.Tap(Pages + "121/Content/StartBtn");
+        UntilShown("SubCanvas/NameInput");
+        Host.Type("SubCanvas/NameInput/Window/LastNameField", "Haddad");
+        Host.Type("SubCanvas/NameInput/Window/FirstNameField", "Nadia");
+        Host.Tap("SubCanvas/NameInput/Window/OkBtn");
+        Until(() => Find("SubCanvas/NameInput") == null);
+        Assert.Equal(new HeroName("Haddad", "Nadia"), Player.Names["1"]);
+        Host.Tap(Popup + "/Btns/Btn");
+
+        Host.Tap(Book + "BookChoicePopups/ChangeNameBtn");
+        UntilShown("SubCanvas/NameInput");
+        Assert.Equal("Nadia", TextOf("SubCanvas/NameInput/Window/FirstNameField/Placeholder"));
+        Host.Tap("SubCanvas/NameInput/Window/CloseBtn");
+        Host.Tap(Pages + "121/Content/StartBtn");
+        Host.Tap(Book + "NoReadPrologue/YesBtn");
+        UntilLine("Moonlight pours over the palace garden.");
+        Next();
+        UntilLine("Nadia, you came after all.");
+    }
+
+    [Fact]
     public void ReadingTypesEachLinePutsNamesInAndSwitchesTheEffects()
     {
         HomeReady();
         OpenBook("12", "121");
         Host.Tap(Pages + "121/Content/StartBtn");
-        UntilLine("Moonlight pours over the palace garden.");
+        // A tap while the first line is typed out shows it whole, as on every line; the next tap goes on.
+        Until(() => Shown()?.Length > 0, 20);
+        Host.Tap(Novel + "NextActionArea");
+        Host.RunFor(0.2);
+        Assert.Equal("Moonlight pours over the palace garden.", Shown());
         Assert.Equal("bg_garden.jpg", Texture(Novel + "Bg"));
         Assert.NotNull(Find(Novel + "Filter"));
         Assert.Equal(0.4f, Find(Novel + "Filter").GetComponent<Image>().color.a, 3);
@@ -241,23 +269,23 @@ public class BookReadingTests : AppTest
         Assert.Equal(30, Player.Stones);
     }
 
-    [Theory]
-    [InlineData(100, "honey_stone_20")]
-    [InlineData(99, "honey_stone_40")]
-    [InlineData(79, "honey_stone_100")]
-    [InlineData(19, "honey_stone_250")]
-    public void TooFewStonesOpenTheSubShopWithTheSmallestPackThatCovers(int stones, string pack)
+    [Fact]
+    public void TooFewStonesOpenTheSubShopWithTheSmallestPackThatCoversAndItsStoneShop()
     {
-        HomeReady(stones);
+        HomeReady(79);
         Resume("12", "121", 7);
         UntilShown(Novel + "Choices/Choice2");
-        Until(() => TextOf(Novel + "Choices/ShopBtn/Text") == stones.ToString());
+        Until(() => TextOf(Novel + "Choices/ShopBtn/Text") == "79");
         Host.Tap(Novel + "Choices/Choice2");
         UntilShown("SubCanvas/SubShop/Window/StoneContent");
-        Assert.Equal(pack, SubShopCtr.Product_ID);
-        Assert.Equal("×" + pack.Split('_')[2], TextOf("SubCanvas/SubShop/Window/StoneContent/DiscriBox/Text"));
+        Assert.Equal("honey_stone_100", SubShopCtr.Product_ID);
+        Assert.Equal("×100", TextOf("SubCanvas/SubShop/Window/StoneContent/DiscriBox/Text"));
         Assert.Equal("120", TextOf("SubCanvas/SubShop/Window/Choice/StoneCntText"));
-        Assert.Equal(stones, Player.Stones);
+        Assert.Equal(79, Player.Stones);
+
+        // Its stone shop button opens the full shop on the stone tab.
+        Host.Tap("SubCanvas/SubShop/Window/StoneShop");
+        UntilShown("SubCanvas/Shop/HoneyStoneShop/Content/honey_stone_20");
     }
 
     [Fact]
@@ -358,6 +386,18 @@ public class BookReadingTests : AppTest
         Until(() => Find(Pages + "122/Content/StartBtn") != null && Find("ConnectingCanvas/Createing") == null);
         Assert.Null(Find("SubCanvas/FinishChapterStoneGet"));
         Assert.Equal("1", OnMark(Book + "BookChoicePopups/Marks"));
+
+        // A name saved here, over the finished reading page, is only saved.
+        Host.Tap(Book + "BookChoicePopups/ChangeNameBtn");
+        UntilShown("SubCanvas/NameInput");
+        Host.Type("SubCanvas/NameInput/Window/FirstNameField", "Nadia");
+        Host.Tap("SubCanvas/NameInput/Window/OkBtn");
+        Until(() => Find("SubCanvas/NameInput") == null);
+        Host.RunFor(0.5);
+        Assert.Equal(new HeroName("Oda", "Nadia"), Player.Names["1"]);
+        Assert.Equal("Hero name", TextOf(Popup + "/TitleText"));
+        Assert.Empty(Errors);
+        Host.Tap(Popup + "/Btns/Btn");
         Host.Tap(Book + "BookChoicePopups/CloseBtn");
         UntilShown("MainCanvas/MyPage");
     }

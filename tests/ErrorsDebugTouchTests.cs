@@ -154,6 +154,7 @@ public class ErrorsDebugTouchTests : AppTest
 
         Host.Tap($"{Menu}/Data/MainContent/Server");
         Host.Tap($"{Menu}/Data/DiscriArea/ServerDiscri/ReleaseBtn");
+        Assert.Equal("通信先をリリース環境へ変更した事によるリセットを行います。", TextOf($"{Menu}/MoreDetail/Text"));
         Host.Tap($"{Menu}/MoreDetail/Btn");
         Until(() => Server.Users.Count == 2 && Find(Content + "/AppVerText") != null, 30);
         Assert.Equal(TelravelManager.eServer.RELEASE_SERVER, TelravelManager.CurrentServer);

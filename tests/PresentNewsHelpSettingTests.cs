@@ -170,12 +170,8 @@ public class PresentNewsHelpSettingTests : AppTest
     public void ErrorPopupsSecondButtonMailsSupportWithSubjectAndBody()
     {
         BootHome();
-        Host.Tap("MainCanvas/MyPage/Header/StoneBtn");
-        UntilShown("MainCanvas/Shop/HoneyStoneShop/Content/honey_stone_20");
-        Host.Tap("MainCanvas/Shop/HoneyStoneShop/Content/honey_stone_20/PriceBtn");
-        UntilShown("SubCanvas/AgeVerification");
-        Host.Type("SubCanvas/AgeVerification/Window/InputField", "2005");
-        Host.Tap("SubCanvas/AgeVerification/Window/OkBtn");
+        Find("MainCanvas/MyPage/Header/MenuBtn").GetComponent<Button>().onClick.AddListener(() => throw new InvalidOperationException("broken"));
+        Host.Tap("MainCanvas/MyPage/Header/MenuBtn");
         UntilShown("MessageCanvas/Popup");
         Assert.Equal("Contact support", TextOf(Popup + "/Btns/Btn(Clone)/Text"));
 

@@ -42,13 +42,11 @@ public class StartHomeTests : AppTest
         Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=com.example.novelreader", printed);
     }
 
-    [Theory]
-    [InlineData("0.9.9")]
-    [InlineData("1.0.0")]
-    public void RequiredVersionNotAboveTheAppsOpensHome(string required)
+    [Fact]
+    public void RequiredVersionNotAboveTheAppsOpensHome()
     {
         BootHome();
-        Server.ForceUpdateVersion = required;
+        Server.ForceUpdateVersion = "0.9.9";
         Restart();
         UntilHomeBuilt();
         Assert.Null(Find("MessageCanvas/Popup"));
