@@ -49,7 +49,7 @@ public class NameInputCtr : MonoBehaviour
 	private void Start()
 	{
 		// もしノベルページから来ていたら
-		if (GameObject.Find("MainCanvas/NovelPage"))
+		if (GameObject.Find("MainCanvas/NovelPage") && !GameObject.Find("SubCanvas/BookChoice"))
 		{
 			CloseBtnObj.SetActive(false);
 		}

@@ -386,6 +386,7 @@ public class NovelDataManager : MonoBehaviour
     public void ScenarioJump(string block_id)
     {
         int jump_count = 0;
+        NextAction = false;
 
         // The loop keeps running after a match. jump_count stops growing, so any later block with
         // the same id restarts the coroutine at that same index.

@@ -257,14 +257,21 @@ public class BookReadingTests : AppTest
     {
         HomeReady();
         Resume("12", "121", 7);
-        UntilShown(Novel + "Choices/Choice0");
+        UntilLine("Come with me, quickly!");
+        Host.RunFor(0.1);
         Host.Tap(Novel + "Choices/Choice0");
-        UntilLine("I take his hand and we run for the gallery.");
+        // A tap while the line after the choice, then after the jump, is typed out shows it whole.
+        Next();
+        Host.RunFor(0.2);
+        Assert.Equal("I take his hand and we run for the gallery.", Shown());
         Assert.Equal("Sara", TextOf(Novel + "TextBox/NameWindow/Text"));
         Assert.Null(Find(Novel + "Choices/Choice1"));
         Until(() => Player.Choices.GetValueOrDefault("121")?.Contains("121-c1") == true);
         Next();
-        UntilLine("The storm is passing. Stay with me until dawn.");
+        Next();
+        Host.RunFor(0.2);
+        Assert.Equal("The storm is passing. Stay with me until dawn.", Shown());
+        Assert.Null(Find("SubCanvas/FinishChapter"));
         Assert.Equal(10, NovelDataManager.Line_Cnt);
         Assert.Equal(30, Player.Stones);
     }
@@ -390,6 +397,8 @@ public class BookReadingTests : AppTest
         // A name saved here, over the finished reading page, is only saved.
         Host.Tap(Book + "BookChoicePopups/ChangeNameBtn");
         UntilShown("SubCanvas/NameInput");
+        Host.RunFor(0.2);
+        Assert.NotNull(Find("SubCanvas/NameInput/Window/CloseBtn"));
         Host.Type("SubCanvas/NameInput/Window/FirstNameField", "Nadia");
         Host.Tap("SubCanvas/NameInput/Window/OkBtn");
         Until(() => Find("SubCanvas/NameInput") == null);
