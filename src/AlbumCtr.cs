@@ -98,7 +98,12 @@ public class AlbumCtr : MonoBehaviour
                         // calls back.
                         Finish_DL_Character(TextureRequestCtr.TextureType.Album, string.Empty);
                     }
-                }                
+                }
+                else
+                {
+                    // A character without a badge has nothing to download and counts as done.
+                    Finish_DL_Character(TextureRequestCtr.TextureType.Album, string.Empty);
+                }
             }
         }
         else
@@ -120,6 +125,12 @@ public class AlbumCtr : MonoBehaviour
             // The total is summed over all characters before any callback can fire. For example, 2
             // chapters plus 3 chapters gives a target of 5.
             DL_Cnt_Still += o["chapters"].Count;
+        }
+
+        // With no chapters at all nothing reports, so the screen is built straight away.
+        if (DL_Cnt_Still == 0)
+        {
+            Finish_DL_Still(TextureRequestCtr.TextureType.Album, string.Empty);
         }
 
         foreach (JSONObject o in AlbumJSON["characters"].list)
@@ -172,7 +183,10 @@ public class AlbumCtr : MonoBehaviour
                 copy.transform.Find("CharacterDiscri/DiscriptionBox/BloodType/Text").GetComponent<Text>().text = GameData.UnEscape(o["bloodtype"].str);
                 copy.transform.Find("CharacterDiscri/DiscriptionBox/Height/Text").GetComponent<Text>().text = GameData.UnEscape(o["height"].str);
                 copy.transform.Find("CharacterDiscri/DiscriptionBox/Hobby/Text").GetComponent<Text>().text = GameData.UnEscape(o["hobby"].str);
-                copy.transform.Find("CharacterDiscri/Thum").GetComponent<RawImage>().texture = TextureLoad(TextureType.CharaIcon, o["character_badge_file_name"].str);
+                if (!o["character_badge_file_name"].IsNull)
+                {
+                    copy.transform.Find("CharacterDiscri/Thum").GetComponent<RawImage>().texture = TextureLoad(TextureType.CharaIcon, o["character_badge_file_name"].str);
+                }
                 copy.transform.Find("FrameImg").gameObject.SetActive(true);
                 copy.transform.Find("CharacterDiscri/Thum").gameObject.SetActive(true);
 
@@ -605,7 +619,8 @@ public class AlbumCtr : MonoBehaviour
                             if (!File.Exists(FilePath))
                             {
                                 // Downloads in this branch are grouped under one holder object.
-                                if (GameObject.Find("Download_BackGround") == null)
+                                GetObj = GameObject.Find("Download_BackGround");
+                                if (GetObj == null)
                                 {
                                     GetObj = new GameObject("Download_BackGround");
                                 }
@@ -651,6 +666,11 @@ public class AlbumCtr : MonoBehaviour
                                 }
                             }
                         }
+                        else
+                        {
+                            // An entry without an id has nothing to download and counts as done.
+                            CallBackBackGroundResourceAPI(TextureRequestCtr.TextureType.BackGround, string.Empty);
+                        }
                     }
                 }
                 else
@@ -683,7 +703,8 @@ public class AlbumCtr : MonoBehaviour
 
                             if (!File.Exists(FilePath))
                             {
-                                if (GameObject.Find("Download_Portrait") == null)
+                                GetObj = GameObject.Find("Download_Portrait");
+                                if (GetObj == null)
                                 {
                                     GetObj = new GameObject("Download_Portrait");
                                 }
@@ -723,6 +744,11 @@ public class AlbumCtr : MonoBehaviour
                                     CallBackPortraitResourceAPI(TextureRequestCtr.TextureType.Portrait, string.Empty);
                                 }
                             }
+                        }
+                        else
+                        {
+                            // An entry without an id has nothing to download and counts as done.
+                            CallBackPortraitResourceAPI(TextureRequestCtr.TextureType.Portrait, string.Empty);
                         }
                     }
                 }

@@ -547,7 +547,7 @@ public class BookChoiceCtr : MonoBehaviour {
     }
 
     private void Finish_DL(TextureRequestCtr.TextureType type, string path) {
-        // With no chapters, nothing below runs.
+        // With no chapters, only the loading indicator is turned off.
         if (GameData.Choice_Book_json["data"]["book"]["chapters"].Count != 0) {
             int Chapter_Number = 0;
 
@@ -673,6 +673,8 @@ public class BookChoiceCtr : MonoBehaviour {
             Flick_Ctr.SetDefaultPosition();
             Connecting_Canvas.ActiveCreateing(false);
             Animation();
+        } else {
+            Connecting_Canvas.ActiveCreateing(false);
         }
     }
 
@@ -714,6 +716,8 @@ public class BookChoiceCtr : MonoBehaviour {
 
                     //エラー対策
                     if (json_BackGround["id"].IsNull) {
+                        // Nothing to download, so it counts as done.
+                        CallBackBackGroundResourceAPI(TextureRequestCtr.TextureType.BackGround, string.Empty);
                         continue;
                     }
 
@@ -724,7 +728,8 @@ public class BookChoiceCtr : MonoBehaviour {
 
                     if (!File.Exists(FilePath)) {
 
-                        if (GameObject.Find("Download_BackGround") == null) {
+                        Download_Obj = GameObject.Find("Download_BackGround");
+                        if (Download_Obj == null) {
                             Download_Obj = new GameObject("Download_BackGround");
                         }
 
@@ -782,6 +787,8 @@ public class BookChoiceCtr : MonoBehaviour {
                 foreach (JSONObject json_Portrait in Portrait_Array.list) {
                     //エラー対策
                     if (json_Portrait["id"].IsNull) {
+                        // Nothing to download, so it counts as done.
+                        CallBackPortraitResourceAPI(TextureRequestCtr.TextureType.Portrait, string.Empty);
                         continue;
                     }
 
@@ -791,7 +798,8 @@ public class BookChoiceCtr : MonoBehaviour {
 
                     if (!File.Exists(FilePath)) {
 
-                        if (GameObject.Find("Download_Portrait") == null) {
+                        Download_Obj = GameObject.Find("Download_Portrait");
+                        if (Download_Obj == null) {
                             Download_Obj = new GameObject("Download_Portrait");
                         }
 

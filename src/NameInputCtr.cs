@@ -194,7 +194,7 @@ public class NameInputCtr : MonoBehaviour
 
 			// Destroyed only if the popup still exists, since the close button may already have
 			// removed it.
-			if (this.gameObject)
+			if (this)
 			{
 				Destroy(this.gameObject);
 			}

@@ -54,8 +54,7 @@ public class NovelBgCtr : MonoBehaviour
     /// <returns></returns>
     private Texture2D TextureLoad(string Image_name)
     {
-        // Only the last texture that loaded is destroyed. Missing-file textures are never kept
-        // here, so each one leaks.
+        // The last texture made here is destroyed, whether its file loaded or was missing.
         if (After_texture != null)
         {
             Destroy(After_texture);
@@ -66,6 +65,7 @@ public class NovelBgCtr : MonoBehaviour
         // LoadImage resizes the texture to the file's size, so 750 by 1334 only holds when the
         // file is missing.
         Texture2D N = new Texture2D(Width, Height);
+        After_texture = N;
         //ファイル読み込み
         if (File.Exists(ImagePath))
         {
@@ -81,7 +81,6 @@ public class NovelBgCtr : MonoBehaviour
                 //テクスチャ作成
                 N.LoadImage(NameByteImg);
                 N.name = Image_name;
-                After_texture = N;
             }
         }
         else

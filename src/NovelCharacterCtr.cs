@@ -22,7 +22,7 @@ public class NovelCharacterCtr : MonoBehaviour {
 
     private string FilePath;
     private string ImagePath;
-    private Texture2D After_texture;
+    private Texture2D[] After_texture = new Texture2D[3];
 
     public GameObject[] CharacterObj = new GameObject[3];
 
@@ -64,7 +64,7 @@ public class NovelCharacterCtr : MonoBehaviour {
 
             case CharacterPosition.center:
 
-                CharacterObj[0].GetComponent<RawImage>().texture = TextureLoad(CenterName);
+                CharacterObj[0].GetComponent<RawImage>().texture = TextureLoad(CenterName, 0);
                 CharacterObj[0].SetActive(true);
 
                 CharacterObj[1].GetComponent<RawImage>().texture = null;
@@ -77,10 +77,10 @@ public class NovelCharacterCtr : MonoBehaviour {
 
             case CharacterPosition.left_center:
 
-                CharacterObj[0].GetComponent<RawImage>().texture = TextureLoad(CenterName);
+                CharacterObj[0].GetComponent<RawImage>().texture = TextureLoad(CenterName, 0);
                 CharacterObj[0].SetActive(true);
 
-                CharacterObj[1].GetComponent<RawImage>().texture = TextureLoad(LeftName);
+                CharacterObj[1].GetComponent<RawImage>().texture = TextureLoad(LeftName, 1);
                 CharacterObj[1].SetActive(true);
 
                 CharacterObj[2].GetComponent<RawImage>().texture = null;
@@ -94,23 +94,23 @@ public class NovelCharacterCtr : MonoBehaviour {
                 CharacterObj[0].GetComponent<RawImage>().texture = null;
                 CharacterObj[0].SetActive(false);
 
-                CharacterObj[1].GetComponent<RawImage>().texture = TextureLoad(LeftName);
+                CharacterObj[1].GetComponent<RawImage>().texture = TextureLoad(LeftName, 1);
                 CharacterObj[1].SetActive(true);
 
-                CharacterObj[2].GetComponent<RawImage>().texture = TextureLoad(RightName);
+                CharacterObj[2].GetComponent<RawImage>().texture = TextureLoad(RightName, 2);
                 CharacterObj[2].SetActive(true);
                     break;
 
 
             case CharacterPosition.right_center:
 
-                CharacterObj[0].GetComponent<RawImage>().texture = TextureLoad(CenterName);
+                CharacterObj[0].GetComponent<RawImage>().texture = TextureLoad(CenterName, 0);
                 CharacterObj[0].SetActive(true);
 
                 CharacterObj[1].GetComponent<RawImage>().texture = null;
                 CharacterObj[1].SetActive(false);
 
-                CharacterObj[2].GetComponent<RawImage>().texture = TextureLoad(RightName);
+                CharacterObj[2].GetComponent<RawImage>().texture = TextureLoad(RightName, 2);
                 CharacterObj[2].SetActive(true);
                 break;
         }
@@ -135,24 +135,23 @@ public class NovelCharacterCtr : MonoBehaviour {
     /// <summary>
     /// 指定画像をTexture2Dに変更して返す
     /// </summary>
-    private Texture2D TextureLoad(string Image_name)
+    private Texture2D TextureLoad(string Image_name, int slot)
     {
         //textureがセットされていたら一旦破棄
-        if (After_texture != null)
+        if (After_texture[slot] != null)
         {
-            // Only the most recently loaded texture is tracked. In the two-portrait cases the
-            // second TextureLoad call destroys the texture the first call just assigned to the
-            // other RawImage.
-            Destroy(After_texture);
+            // Each slot tracks its own texture, so the two-portrait cases keep both.
+            Destroy(After_texture[slot]);
         }
 
         //保存パスを決める
         ImagePath = FilePath + Image_name;
 
         // Created at 750x1334, but LoadImage replaces the size with the decoded image's own
-        // dimensions. When the file is missing, this blank texture is returned named "Missing" and
-        // is not tracked in After_texture.
+        // dimensions. When the file is missing, this blank texture is returned named "Missing"; it
+        // is tracked all the same.
         Texture2D texture = new Texture2D(750, 1334);
+        After_texture[slot] = texture;
         
             //画像が取得できたら
             if (System.IO.File.Exists(ImagePath))
@@ -168,10 +167,9 @@ public class NovelCharacterCtr : MonoBehaviour {
 
                 if (file != null)
                 {
-                    //Textureに代入し名前を変更＆一旦破棄する参照を保存しておく
+                    //Textureに代入し名前を変更
                     texture.LoadImage(file);
                     texture.name = Image_name;
-                    After_texture = texture;
                 }
             }
 

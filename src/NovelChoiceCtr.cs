@@ -91,9 +91,9 @@ public class NovelChoiceCtr : MonoBehaviour {
             if (Choice_json[i]["content"].str.Contains("%first_name%"))
             {
 
-                // Only one placeholder is replaced per choice; a text holding both %first_name%
-                // and %last_name% keeps the last one unreplaced.
-                MainText = Choice_json[i]["content"].str.Replace("%first_name%", GameData.Choice_Book_json["data"]["book"]["title"]["setting"]["first_name"].str);
+                // A text holding both %first_name% and %last_name% gets both replaced.
+                MainText = Choice_json[i]["content"].str.Replace("%first_name%", GameData.Choice_Book_json["data"]["book"]["title"]["setting"]["first_name"].str)
+                    .Replace("%last_name%", GameData.Choice_Book_json["data"]["book"]["title"]["setting"]["last_name"].str);
 
             }
             else if (Choice_json[i]["content"].str.Contains("%last_name%"))

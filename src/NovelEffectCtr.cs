@@ -61,6 +61,8 @@ public class NovelEffectCtr : MonoBehaviour
         screen_over_lay = ViewCamera.GetComponent<ScreenOverlay>();
         screen_over_lay.enabled = true;
 
+        // A flash still running is stopped first, so only one drives the overlay.
+        StopCoroutine("FlashWhite");
         StartCoroutine("FlashWhite",cnt);
     }
 

@@ -500,6 +500,9 @@ public class NovelExScenarioCtr : MonoBehaviour
             JSONObject PortraitRes_json = null;
             // DLコントローラー格納用
             GameObject DLCtrl = null;
+            // A new sync counts from zero, whatever an earlier one on this page left.
+            DL_Fin_Resource_backgorund_Cnt = DL_Fin_Resource_portrait_Cnt = 0;
+            DL_BackGround_Flg = DL_Portrait_Flg = false;
 
 
 
@@ -518,8 +521,7 @@ public class NovelExScenarioCtr : MonoBehaviour
                 {
 
                     // Every counted entry must report exactly one completion, or the totals never
-                    // match. An entry whose id is null skips the callback, so that group never
-                    // finishes.
+                    // match. An entry whose id is null has nothing to download and counts as done.
                     foreach (JSONObject res in BackGroundRes_json.list)
                     {
                         // IDが存在していたら
@@ -550,9 +552,10 @@ public class NovelExScenarioCtr : MonoBehaviour
                             // リソース格納先に画像がなかった場合
                             if (!File.Exists(FilePath))
                             {
-                                // Find only sees active objects. If a controller already exists,
-                                // DLCtrl stays null and the SetParent below is handed null.
-                                if (GameObject.Find("Download_BackGround") == null)
+                                // An existing controller is reused; one is made only when none is
+                                // in the scene.
+                                DLCtrl = GameObject.Find("Download_BackGround");
+                                if (DLCtrl == null)
                                 {
                                     // DLコントローラーがまだシーン内になければ生成
                                     DLCtrl = new GameObject("Download_BackGround");
@@ -615,6 +618,10 @@ public class NovelExScenarioCtr : MonoBehaviour
                             }
 
                         }
+                        else
+                        {
+                            CallBackBackGroundResourceAPI(TextureRequestCtr.TextureType.BackGround, string.Empty);
+                        }
                     }
 
                 }
@@ -669,9 +676,9 @@ public class NovelExScenarioCtr : MonoBehaviour
                             if (!File.Exists(FilePath))
                             {
 
-                                // This follows the same rules as the background branch. A
-                                // controller that already exists leaves DLCtrl null.
-                                if (GameObject.Find("Download_Portrait") == null)
+                                // This follows the same rules as the background branch.
+                                DLCtrl = GameObject.Find("Download_Portrait");
+                                if (DLCtrl == null)
                                 {
                                     // DLコントローラーがまだシーン内になければ生成
                                     DLCtrl = new GameObject("Download_Portrait");
@@ -728,6 +735,10 @@ public class NovelExScenarioCtr : MonoBehaviour
                                 }
                             }
                         }
+                        else
+                        {
+                            CallBackPortraitResourceAPI(TextureRequestCtr.TextureType.Portrait, string.Empty);
+                        }
                     }
 
                 }
@@ -752,9 +763,8 @@ public class NovelExScenarioCtr : MonoBehaviour
     // 画像取得チェック
     void CallBackBackGroundResourceAPI(TextureRequestCtr.TextureType type, string path)
     {
-        // This is incremented once for each entry, whether it was downloaded or skipped. The
-        // counters are never reset, so a second resource fetch on the same instance carries the
-        // old counts forward.
+        // This is incremented once for each entry, whether it was downloaded or skipped. Each
+        // resource fetch resets it before counting.
         DL_Fin_Resource_backgorund_Cnt++;
         // 取得数と総数が一致していたら
         if (DL_Resource_backgorund_Cnt == DL_Fin_Resource_backgorund_Cnt)

@@ -61,13 +61,13 @@ public class NovelTextCtr : MonoBehaviour
     {
         // 経過時間が表示時間以下か
         // 現在の文字列が全表示された文字数より多くなるとMathf.lerpによって0に戻され、文字数引くと1になってまた始まるので、ここをClanpで防止
-        int displayCharacterCount = (int)(Mathf.Clamp01((Time.time - time_elapsed) / time_until_display) * current_text.Length);
+        int displayCharacterCount = time_until_display > 0 ? (int)(Mathf.Clamp01((Time.time - time_elapsed) / time_until_display) * current_text.Length) : current_text.Length;
         // The text is touched only when the visible count changes. SetText starts the count at -1,
         // which forces the line's first frame to draw; before any line, nothing counts as complete.
         if (displayCharacterCount != last_update_character)
         {
-            // With zero display time, dividing by zero gives infinity or NaN. Clamp01 turns the
-            // infinity into 1, so the full text shows at once.
+            // With zero display time (an empty line, or TextAllView) the full text shows at once,
+            // without dividing by zero.
             Selif_text.text = current_text.Substring(0, displayCharacterCount);
             last_update_character = displayCharacterCount;
 

@@ -72,6 +72,21 @@ public class AlbumShopTests : AppTest
     }
 
     [Fact]
+    public void AlbumShowsACharacterWithNoBadgeAndNoChapters()
+    {
+        Home();
+        var leo = Data["albums"]["2"][0];
+        leo["character_badge_file_name"] = null;
+        leo["chapters"] = new JsonArray();
+        Host.Tap("MainCanvas/MyPage/Main/MainScrollView/MainContent/Backstage Hearts/BookContent/22");
+        UntilShown("SubCanvas/BookChoice/BookChoicePopups/ChapterView/Content/221");
+        Host.Tap("SubCanvas/BookChoice/BookChoicePopups/AlbumBtn");
+        UntilShown("SubCanvas/Album/MarkArea/0");
+        Assert.Equal("Leo", TextOf("SubCanvas/Album/CharacterView/Content/leo/CharacterDiscri/CharacterNameText"));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void AlbumReplaysAnOpenedExtraScenarioThenGoesHome()
     {
         Home();

@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using GameServer;
 using UnityEngine;
 using UnityEngine.UI;
@@ -88,6 +89,16 @@ public class BookReadingTests : AppTest
         UntilLine("Moonlight pours over the palace garden.");
         Assert.Equal(1, Player.Tickets);
         Assert.Equal(0, Player.Lines["121"]);
+    }
+
+    [Fact]
+    public void ABookWithNoChaptersYetEndsItsLoading()
+    {
+        BootHome();
+        Data["books"].AsArray().Single(b => (string)b["id"] == "13")["chapters"] = new JsonArray();
+        Host.Tap(Shelf + "13");
+        Host.RunFor(1);
+        Until(() => Find(Book + "BookChoicePopups") != null && Find("ConnectingCanvas/Createing") == null);
     }
 
     [Fact]
