@@ -15,7 +15,7 @@ public class DebugMenuCtr : MonoBehaviour {
     /// Starts at 0, so if the menu opens at minute 0 the clock text stays unset until the minute
     /// changes.
     /// </summary>
-    private int Minute;                      // 前回実行した時分
+    private int Minute = -1;                 // 前回実行した時分
     public GameObject DataObj;               // データオブジェクト取得
     public GameObject ScenarioObj;           // シナリオオブジェクト取得
     private Transform DiscriAreaTrns;        // 詳細表示オブジェクト配置情報取得先

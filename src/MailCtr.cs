@@ -177,8 +177,8 @@ public class MailCtr : MonoBehaviour {
         // メールアプリ起動
         Application.OpenURL(
             "mailto:" + Mail_adress +
-            "?subject=" + Subject +
-            "&body=" + Body
+            "?subject=" + System.Uri.EscapeDataString(Subject) +
+            "&body=" + System.Uri.EscapeDataString(Body)
             );
     }
     #endregion Button Function

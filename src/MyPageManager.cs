@@ -177,6 +177,12 @@ public class MyPageManager : MonoBehaviour {
             }
         }
 
+        // With no cover to wait for, the books are built at once.
+        if (Book_Cnt == 0)
+        {
+            CreateCategoryBook();
+        }
+
 
         foreach (JSONObject category in categories_json.list)
         {

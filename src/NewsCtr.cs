@@ -141,7 +141,8 @@ public class NewsCtr : MonoBehaviour {
 					int title_index = pick ["available_on_time"].str.IndexOf('~');
 					News.transform.Find ("DayText").GetComponent<Text> ().text = pick ["available_on_time"].str.Substring(0,title_index);
 
-					News.transform.Find ("NewMarkImg").gameObject.SetActive(pick["read"].b);
+					// Unread posts show the new mark; read ones hide it.
+					News.transform.Find ("NewMarkImg").gameObject.SetActive(!pick["read"].b);
 
 					News.SetActive (true);
 

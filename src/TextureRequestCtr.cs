@@ -122,6 +122,8 @@ public class TextureRequestCtr : MonoBehaviour {
                         File.WriteAllBytes(Path, byt);
                         break;
                 }
+                // Only the file is kept; the downloaded texture itself is released.
+                UnityEngine.Object.Destroy(content);
                 if (Popup_flg && Down_Load_Ctr != null)
                 {
                     Down_Load_Ctr.Now_DL_Cnt++;

@@ -176,8 +176,8 @@ public class PresentNewsHelpSettingTests : AppTest
         Assert.Equal("Contact support", TextOf(Popup + "/Btns/Btn(Clone)/Text"));
 
         var printed = Printed(() => Host.Tap(Popup + "/Btns/Btn(Clone)"));
-        Assert.Contains($"OpenURL mailto:support_en@mail.example?subject=【Novel Reader -Google Play Store】Inquiry<{Player.Id}>&body=", printed);
-        Assert.Contains("----- Below is The Same -----\nID : 【" + Player.Id + "】\nBundle : Novel Reader / 1.0.0\nOS : " + SystemInfo.operatingSystem, printed);
+        Assert.Contains($"OpenURL mailto:support_en@mail.example?subject={Uri.EscapeDataString($"【Novel Reader -Google Play Store】Inquiry<{Player.Id}>")}&body=", printed);
+        Assert.Contains(Uri.EscapeDataString("----- Below is The Same -----\nID : 【" + Player.Id + "】\nBundle : Novel Reader / 1.0.0\nOS : " + SystemInfo.operatingSystem), printed);
         Assert.False(Host.QuitRequested);
     }
 
@@ -191,6 +191,6 @@ public class PresentNewsHelpSettingTests : AppTest
         Host.Tap("MainCanvas/MyPage/Header/MenuBtn");
         UntilShown("MessageCanvas/Popup");
         var printed = Printed(() => Host.Tap(Popup + "/Btns/Btn(Clone)"));
-        Assert.Contains($"mailto:support_fr@mail.example?subject=【Novel Reader -App Store】Enquête<{Player.Id}>&body=\n\n----- Ci-dessous est le même -----", printed);
+        Assert.Contains($"mailto:support_fr@mail.example?subject={Uri.EscapeDataString($"【Novel Reader -App Store】Enquête<{Player.Id}>")}&body={Uri.EscapeDataString("\n\n----- Ci-dessous est le même -----")}", printed);
     }
 }

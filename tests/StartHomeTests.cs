@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -107,6 +108,17 @@ public class StartHomeTests : AppTest
         UntilHomeBuilt();
         Assert.Equal(2, Find(Content + "/Banner/Content").transform.childCount);
         Assert.True(File.Exists(Cached("book", "cover_12.png")) && File.Exists(Cached("banner", "banner_1.png")));
+    }
+
+    [Fact]
+    public void HomeBuildsWithNoCategories()
+    {
+        BootHome();
+        Data["categories"] = new JsonArray();
+        Restart();
+        UntilHomeBuilt();
+        Assert.Null(Find(Content + "/Moonlit Oasis"));
+        Assert.Null(Find("ConnectingCanvas/Createing"));
     }
 
     [Fact]
