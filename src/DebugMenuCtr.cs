@@ -12,8 +12,7 @@ public class DebugMenuCtr : MonoBehaviour {
     #region Save Variable
     public Text NowDataTimeText;             // 現在の時刻文字列
     /// <summary>
-    /// Starts at 0, so if the menu opens at minute 0 the clock text stays unset until the minute
-    /// changes.
+    /// Starts at -1, so the clock text is drawn on the first Update whatever the minute.
     /// </summary>
     private int Minute = -1;                 // 前回実行した時分
     public GameObject DataObj;               // データオブジェクト取得
