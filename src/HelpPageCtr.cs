@@ -38,8 +38,7 @@ public class HelpPageCtr : MonoBehaviour
     {
         if(json != null)
         {
-            int support_cnt = json["data"]["supports"].Count;
-            if(support_cnt != 0)
+            if(json["data"]["supports"].Count != 0)
             {
                 foreach (JSONObject support in json["data"]["supports"].list)
                 {

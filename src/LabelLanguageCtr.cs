@@ -17,8 +17,7 @@ public class LabelLanguageCtr : MonoBehaviour
     {
         if (GameData.Now_Label_json != null)
         {
-            bool flag = GameData.Now_Label_json.HasField(Key);
-            if (flag)
+            if (GameData.Now_Label_json.HasField(Key))
             {
                 this.gameObject.GetComponent<Text>().text = GameData.UnEscape(GameData.Now_Label_json[Key].str);
             }

@@ -111,8 +111,7 @@ public class News_textCtr : MonoBehaviour
     {
         if (json != null)
         {
-            int news_cnt = json["data"]["posts"].Count;
-            if (news_cnt != 0)
+            if (json["data"]["posts"].Count != 0)
             {
                 News_JSON = json["data"]["posts"];
                 foreach (JSONObject news in json["data"]["posts"].list)

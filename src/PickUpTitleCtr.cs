@@ -30,9 +30,7 @@ public class PickUpTitleCtr : MonoBehaviour
 		// コンテンツ
 		ContentObj = this.gameObject.transform.Find("Content").gameObject;
 
-		string SetLang = GameData.User_Lang;
-
-		switch (SetLang)
+		switch (GameData.User_Lang)
 		{
 			case "ja":
 				// 千夜一夜物語
@@ -82,9 +80,7 @@ public class PickUpTitleCtr : MonoBehaviour
 	{
 		// The button's object name chooses the book; any other name keeps the book id that was set
 		// before.
-		string Obj_Name = obj.name;
-
-		switch (Obj_Name)
+		switch (obj.name)
 		{
 			case "Senya":
 				BookChoiceCtr.Book_id = Senya_BookID;
