@@ -157,14 +157,14 @@ public class Help_textCtr : MonoBehaviour {
                 // description.
                 Help_JSON = json["data"]["supports"];
                 // サポート情報分だけオブジェクトを作り中身を詰める
-                foreach (JSONObject json2 in json["data"]["supports"].list) {
+                foreach (JSONObject support in json["data"]["supports"].list) {
                     // テンプレートを複製する
                     GameObject saveObj = Instantiate(TempleteObj);
                     // 生成したオブジェクトをScrollViewのContentに追加
                     saveObj.transform.SetParent(ContentTrans, false);
                     // The row's name becomes the id and is later passed to HelpDescriSet.
-                    saveObj.name = json2["id"].str;
-                    saveObj.transform.Find("TitleText").GetComponent<Text>().text = GameData.UnEscape(json2["name"].str);
+                    saveObj.name = support["id"].str;
+                    saveObj.transform.Find("TitleText").GetComponent<Text>().text = GameData.UnEscape(support["name"].str);
                     // 表示
                     saveObj.SetActive(true);
                 }

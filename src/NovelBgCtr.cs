@@ -64,8 +64,8 @@ public class NovelBgCtr : MonoBehaviour
         ImagePath = FilePath + Image_name;
         // LoadImage resizes the texture to the file's size, so 750 by 1334 only holds when the
         // file is missing.
-        Texture2D N = new Texture2D(Width, Height);
-        After_texture = N;
+        Texture2D texture = new Texture2D(Width, Height);
+        After_texture = texture;
         //ファイル読み込み
         if (File.Exists(ImagePath))
         {
@@ -79,8 +79,8 @@ public class NovelBgCtr : MonoBehaviour
             if (NameByteImg != null)
             {
                 //テクスチャ作成
-                N.LoadImage(NameByteImg);
-                N.name = Image_name;
+                texture.LoadImage(NameByteImg);
+                texture.name = Image_name;
             }
         }
         else
@@ -95,8 +95,8 @@ public class NovelBgCtr : MonoBehaviour
             }
             // On a missing file a blank 750 by 1334 texture is still returned, so the scene goes
             // on without an error.
-            N.name = "Missing";
+            texture.name = "Missing";
         }
-        return N;
+        return texture;
     }
 }
