@@ -4,7 +4,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 11 (album), 12 (shop), 13 (sub shop) and 14 (age check), and the rules they rest on.</summary>
+/// <summary>The album, the shop, the sub shop and the age check, and the rules they rest on.</summary>
 public class AlbumShopTests : AppTest
 {
     const string Age = "SubCanvas/AgeVerification/Window";

@@ -4,7 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 4 (book page) to 10 (character choice), and the rules they rest on.</summary>
+/// <summary>The book page, name input, reading, choices, extra scenarios, chapter end and character choice, and
+/// the rules they rest on.</summary>
 public class BookReadingTests : AppTest
 {
     const string Shelf = "MainCanvas/MyPage/Main/MainScrollView/MainContent/Moonlit Oasis/BookContent/";

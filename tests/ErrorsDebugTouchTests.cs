@@ -3,8 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 20 (errors), 21 (pause and quit), 22 (debug menu) and 23 (touch effects), and the error branches
-/// they rest on.</summary>
+/// <summary>Errors, pause and quit, the debug menu and the touch effects, and the error branches they rest on.</summary>
 public class ErrorsDebugTouchTests : AppTest
 {
     const string Content = "MainCanvas/MyPage/Main/MainScrollView/MainContent";

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 15 (presents), 16 (news), 17 (help), 18 (settings) and 19 (support mail), and the rules they rest on.</summary>
+/// <summary>Presents, news, help, settings and the support mail, and the rules they rest on.</summary>
 public class PresentNewsHelpSettingTests : AppTest
 {
     const string Popup = "MessageCanvas/Popup/Window";

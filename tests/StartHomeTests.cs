@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 1 (start-up), 2 (home), 3 (menu bar) and 24 (push notifications), and the rules they rest on.</summary>
+/// <summary>Start-up, home, the menu bar and push notifications, and the rules they rest on.</summary>
 public class StartHomeTests : AppTest
 {
     const string Content = "MainCanvas/MyPage/Main/MainScrollView/MainContent";

@@ -1,4 +1,4 @@
-// The start's host program (DESIGN section 5): boots the GameDataManager scene and runs frames at about
+// The start's host program: boots the GameDataManager scene and runs frames at about
 // 60 a second, reading commands from standard input between frames (a reader thread feeds a queue).
 // Commands: tap PATH, type PATH TEXT, touch X Y, flick left|right Y, drag PATH DX DY, wait S,
 // waitfor PATH [S], pause, resume, notify FROM, dump [PATH], quit; for the touch effects, down X Y, move X Y,
